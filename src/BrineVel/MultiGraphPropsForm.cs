@@ -555,9 +555,9 @@ namespace BrineVel
             {
                 int iIdx = (int)((Control)(ZedGraphControl)sender).Tag;
                 this.m_vCollectionOfProps[this.m_iCurIdx].setSymbolType(iIdx, this.m_dotForms.getResult());
-                // Rebuilding the page redraws the preview with the new shape. Names are not copied
-                // from the text boxes before this, so unsaved edits to names are replaced by the
-                // stored ones.
+                // Names typed so far are stored before the rebuild, which redraws the preview with
+                // the new shape and recreates the text boxes from the collection.
+                this.m_vCollectionOfProps[this.m_iCurIdx].setTextBoxText(this.m_vTextBoxes);
                 this.repaint(this.Text, this.m_iCurIdx, false);
             }
         }
@@ -747,14 +747,13 @@ namespace BrineVel
                         {
                             vTextBoxes[iPropIdx].Text = strText;
                         }
-                        // Colours are stored by KnownColor name. A name that does not parse is
-                        // logged and the default colour stays.
+                        // Colours are stored as HTML colours (a name or #RRGGBB). A value that does
+                        // not parse is logged and the default colour stays.
                         if (strInitColor != strColor)
                         {
                             try
                             {
-                                KnownColor knownColorInitial = (KnownColor)Enum.Parse(typeof(KnownColor), strColor, true);
-                                Color initialColor = Color.FromKnownColor(knownColorInitial);
+                                Color initialColor = ColorTranslator.FromHtml(strColor);
                                 
                                 vPanels[iPropIdx].BackColor = initialColor;
                                 vGraphProps[iIdx].setColor(iPropIdx, initialColor);
@@ -845,11 +844,10 @@ namespace BrineVel
                 writer.WriteAttributeString("InitText", props.getInitTextBoxText(i));
                 writer.WriteAttributeString("Text", this.m_vTextBoxes[i].Text.Trim());
                 writer.WriteAttributeString("Axis", this.m_vRadioButtons[i].Checked ? "Global" : "Separate");
-                // Colours are saved by KnownColor name, which the loader parses back. Colours that
-                // are not known colours, such as custom ones from the colour dialog, produce a
-                // value the loader cannot parse, and that row keeps its default colour on load.
-                writer.WriteAttributeString("InitColor", props.getInitColor(i).ToKnownColor().ToString());
-                writer.WriteAttributeString("Color", this.m_vPanels[i].BackColor.ToKnownColor().ToString());
+                // Colours are saved as HTML colours, which the loader parses back, so a custom
+                // colour from the colour dialog comes back too.
+                writer.WriteAttributeString("InitColor", ColorTranslator.ToHtml(props.getInitColor(i)));
+                writer.WriteAttributeString("Color", ColorTranslator.ToHtml(this.m_vPanels[i].BackColor));
                 writer.WriteAttributeString("DotType", ((int)((LineItem)this.m_vZedGraphs[i].GraphPane.CurveList[0]).Symbol.Type).ToString());
                 writer.WriteAttributeString("DotSize", this.m_vDotSize[i].Value.ToString());
 

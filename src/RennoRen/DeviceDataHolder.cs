@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Text;
 using SourceGrid.Cells;
 using SourceGrid.Cells.Views;
-using SourceGrid.Cells.Controllers;
 using System.Collections.Generic;
 using System.Resources;
 using System.Drawing;
@@ -1311,15 +1310,14 @@ namespace RennoRen
                         }
                         // Only the last column of a row from such an adapter is coloured by
                         // charge. Above 3600 it is normal, above 3400 up to 3600 it is orange, and
-                        // below 3400 it is red. Exactly 3400 matches neither range and stays
-                        // normal.
+                        // 3400 or below it is red.
                         if (lastStepError && counter == iGaugeNum - 1 && isPulseAd)
                         {
                             if (tmpFloat <= BATTARY_THRESHOLD2 && tmpFloat > BATTARY_THRESHOLD1)
                             {
                                 ((ICellVirtual)grid[counterTemp + 2, counter + 2]).View = ALARM_CELL_VIEW;
                             }
-                            else if (tmpFloat < BATTARY_THRESHOLD1)
+                            else if (tmpFloat <= BATTARY_THRESHOLD1)
                             {
                                  ((ICellVirtual)grid[counterTemp + 2, counter + 2]).View = ALARM_CELL_VIEW2;
                             }
@@ -1939,8 +1937,7 @@ namespace RennoRen
                     
                     try
                     {
-                        // The first data packet carries a 4-byte prefix that is not saved. Its
-                        // length is not added to m_iCurrentDataSize, unlike later packets.
+                        // The first data packet carries a 4-byte prefix that is not saved.
                         m_fileStream.Write(readBuffer, 4, length);
                     }
                     catch (Exception e1)
@@ -1949,6 +1946,7 @@ namespace RennoRen
                         Logger.log.Error(e1.Message, e1);
                         Logger.log.Error(e1.StackTrace);
                     }
+                    m_iCurrentDataSize += length;
                     m_iCurrProcLength -= length;
                     break;
 
@@ -2490,10 +2488,10 @@ namespace RennoRen
                     minRespDT = startDT;
                 }
 
-                // addSec changes the TDT it is given, so this moves the start time of the earlier
-                // header object by one second. The joined file then gets a name different from
-                // both source files.
-                addSec(minRespDT, 1);
+                // addSec changes the TDT it is given by ref: this local copy of the earlier start
+                // time moves by one second, so the joined file gets a name different from both
+                // source files.
+                addSec(ref minRespDT, 1);
 
                 //создаем файл, куда будем копировать - дату надо взять по старшему времени, или
                 //по первому, если они совпали
@@ -2609,7 +2607,7 @@ namespace RennoRen
             return (DT.year % 4 == 0) ? (uint)29 : (uint)28;
         }
 
-        private static void dayStrict(TDT workDT)
+        private static void dayStrict(ref TDT workDT)
         {
             uint dayMax = calcDayInMonth(workDT);
             if (workDT.day > dayMax) workDT.day = (byte)dayMax;
@@ -2619,26 +2617,26 @@ namespace RennoRen
         /// These helpers change the TDT they are given, carrying each overflow into the next larger
         /// unit, one step at a time.
         /// </summary>
-        private static void addSec(TDT workDT, UInt32 data)
+        private static void addSec(ref TDT workDT, UInt32 data)
         {
             while (data-- != 0)
             {
                 if (++workDT.sec > 59)
                 {
                     workDT.sec = 0;
-                    addMinute(workDT, 1);
+                    addMinute(ref workDT, 1);
                 }
             }
         }
 
-        private static void addDay(TDT workDT, UInt32 data)
+        private static void addDay(ref TDT workDT, UInt32 data)
         {
             while (data-- != 0)
             {
                 if (++workDT.day > calcDayInMonth(workDT))
                 {
                     workDT.day = 1;
-                    addMonth(workDT, 1);
+                    addMonth(ref workDT, 1);
                 }
             }
         }
@@ -2647,22 +2645,22 @@ namespace RennoRen
 	/// <summary>
 	/// Прибавляем месяц и фиксируем день
 	/// </summary>
-        private static void addMonth(TDT workDT, UInt32 data)
+        private static void addMonth(ref TDT workDT, UInt32 data)
         {
             while (data-- != 0)
             {
                 if (++workDT.month > 12)
                 {
                     workDT.month = 1;
-                    addYear(workDT, 1);
+                    addYear(ref workDT, 1);
                 }
 
                 // фиксируем день
-                dayStrict(workDT);
+                dayStrict(ref workDT);
             }
         }
 
-        private static void addYear(TDT workDT, UInt32 data)
+        private static void addYear(ref TDT workDT, UInt32 data)
         {
             workDT.year += (byte)data;
 
@@ -2673,29 +2671,29 @@ namespace RennoRen
             }
 
             //фиксируем день
-            dayStrict(workDT);
+            dayStrict(ref workDT);
         }
 
-        private static void addHour(TDT workDT, UInt32 data)
+        private static void addHour(ref TDT workDT, UInt32 data)
         {
             while (data-- != 0)
             {
                 if (++workDT.hour > 23)
                 {
                     workDT.hour = 0;
-                    addDay(workDT, 1);
+                    addDay(ref workDT, 1);
                 }
             }
         }
 
-        private static void addMinute(TDT workDT, UInt32 data)
+        private static void addMinute(ref TDT workDT, UInt32 data)
         {
             while (data-- != 0)
             {
                 if (++workDT.min > 59)
                 {
                     workDT.min = 0;
-                    addHour(workDT, 1);
+                    addHour(ref workDT, 1);
                 }
             }
         }

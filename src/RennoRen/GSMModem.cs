@@ -317,10 +317,9 @@ namespace RennoRen
             string strRet = sendATCommand("AT+CSQ", 500, true);  //AT+CSQ - запрос уровня сигнала
             if ((strRet.Length >= 8) && (strRet.Substring(2, 6) == "+CSQ: "))
             {
-                // Takes two characters at indexes 8 and 9 as the RSSI. A one-digit value such as
-                // "+CSQ: 7,0" reads the comma as its second digit, so the result is not 7. 99
-                // (unknown) falls into the > 31 branch.
-                int iRSSI = (Convert.ToInt32(strRet[8]) - '0') * 10 + (Convert.ToInt32(strRet[9]) - '0');
+                // The RSSI runs from index 8 up to the comma, so "+CSQ: 7,0" gives 7 and
+                // "+CSQ: 23,0" gives 23. 99 (unknown) falls into the > 31 branch.
+                int iRSSI = Convert.ToInt32(strRet.Substring(8, strRet.IndexOf(',', 8) - 8));
                 if (iRSSI > 31)
                 {
                     return GSMState.SEARCHING_CELL;

@@ -229,6 +229,7 @@ namespace RennoRen
             this.btFontColor.TabIndex = 14;
             this.btFontColor.Text = "Цвет чернил";
             this.btFontColor.UseVisualStyleBackColor = true;
+            this.btFontColor.Click += new System.EventHandler(this.btFontColor_Click);
             // 
             // btFoneColor
             // 
@@ -238,6 +239,7 @@ namespace RennoRen
             this.btFoneColor.TabIndex = 15;
             this.btFoneColor.Text = "Цвет фона";
             this.btFoneColor.UseVisualStyleBackColor = true;
+            this.btFoneColor.Click += new System.EventHandler(this.btFoneColor_Click);
             // 
             // btClose
             // 
@@ -586,6 +588,41 @@ namespace RennoRen
         private void ScreenshotForm_Load(object sender, EventArgs e)
         {
 
+        }
+
+        /// <summary>
+        /// Цвет чернил: перерисовывает последнюю картинку выбранным цветом
+        /// </summary>
+        private void btFontColor_Click(object sender, EventArgs e)
+        {
+            m_penColor = chooseColor(m_penColor);
+            updateScreenShort(DeviceDataHolder.getInstance().getScreenshotBuf());
+        }
+
+        /// <summary>
+        /// Цвет фона: перерисовывает последнюю картинку выбранным цветом
+        /// </summary>
+        private void btFoneColor_Click(object sender, EventArgs e)
+        {
+            m_backGroundColor = chooseColor(m_backGroundColor);
+            updateScreenShort(DeviceDataHolder.getInstance().getScreenshotBuf());
+        }
+
+        private Color chooseColor(Color color)
+        {
+            using (ColorDialog dialog = new ColorDialog())
+            {
+                dialog.Color = color;
+                return (dialog.ShowDialog() == DialogResult.OK) ? dialog.Color : color;
+            }
+        }
+
+        /// <summary>
+        /// Неожиданное состояние обработчика: проход завершается
+        /// </summary>
+        private void driverDefault()
+        {
+            m_bgScreenshotWorker.CancelAsync();
         }
 
         private void btClose_Click(object sender, EventArgs e)

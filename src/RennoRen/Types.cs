@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Globalization;
 
 namespace RennoRen
 {
@@ -188,6 +190,156 @@ namespace RennoRen
         GT_Tenso_uE2 = 126,
         GT_Absent = 127,
         GT_AbsentMax = 255
+    }
+
+    /// <summary>
+    /// Состояние обработчика и одновременно код команды регистратору (shared/PROTOCOL.md)
+    /// </summary>
+    public enum SerialHandlerStatus
+    {
+        Idle = 0,
+        Open = 1,
+        Close = 2,
+        RdVersion = 0x10,
+        RdParam = 0x11,
+        RdProcLength = 0x12,
+        RdProcPart = 0x13,
+        GetPointNum = 0x14,
+        Send_GetResult = 0x15,
+        RdDataFlash = 0x16,
+        RdBatteryLevel = 0x17,
+        RdScreenshot = 0x18,
+        SendKey = 0x19
+    }
+
+    // События обмена с регистратором
+    public enum NotifyEvent
+    {
+        VERSION_READED,
+        PARAMS_READED,
+        SCREENSHOT_READED,
+        DATA_LENGTH_READED,
+        GET_POINT_NUM,
+        RD_DATA_FLASH,
+        FIRST_DATA_READED,
+        CONTINUES_DATA_READ,
+        DATA_READED,
+        BATTERY_LEVEL_READED,
+        RD_PARAMS,
+        SEND_MEAS_NOW,
+        ADAPTERS_OFF,
+        SEND_READY_CHECK,
+        SEND_GET_RESULT,
+        FULL_DATA_READED,
+        RD_SCREENSHOT,
+        SEND_KEY
+    }
+
+    /// <summary>
+    /// Обработчик канала связи с регистратором (USB или GSM)
+    /// </summary>
+    public interface ISerialHandler
+    {
+        void initialize(object bodyArgument);
+        void setCultureInfo(CultureInfo cultureInfo);
+        void setBreakEventHandler(IsBreakEventHandler handler);
+        int getErrorCode();
+        SerialHandlerStatus readParams();
+        SerialHandlerStatus readParams(int idx);
+        SerialHandlerStatus open();
+        SerialHandlerStatus readVersion();
+        SerialHandlerStatus close();
+        SerialHandlerStatus readScreenshot();
+        SerialHandlerStatus sendKey(char key);
+        void idle();
+        int getReadedDataLength();
+        byte[] getReadedDataBuffer();
+        SerialHandlerStatus readDataLength(int iProcIdx);
+        SerialHandlerStatus readProcHeader(int iProcIdx);
+        SerialHandlerStatus readProcPart(int length);
+        SerialHandlerStatus readPageFlash(int iPageNum);
+        int getReadDataSize();
+        SerialHandlerStatus readBatteryLevel();
+    }
+
+    // Вывод отладочных сообщений
+    public static class DebugLogger
+    {
+        public static void log(String strMessage)
+        {
+            Debug.WriteLine(strMessage);
+        }
+    }
+
+    // Заголовок процесса регистрации (первые 256 байт его страницы)
+    public class THeaderProc
+    {
+        public uint ProcNumber;
+        public uint PageAddr;
+        public uint PointNum;
+        public TDT StartDT;
+        public TDT StopDT;
+        public ushort RecordSize;
+        public ushort Period;
+        public byte AdapterCnt;
+        public byte[] AdNum;
+        public byte[] AdGaugeDis;
+
+        public THeaderProc(int adapterCount)
+        {
+            AdNum = new byte[adapterCount];
+            AdGaugeDis = new byte[adapterCount];
+        }
+    }
+
+    // Описатель процесса в приборе
+    public struct TProcess
+    {
+        public int headerPage;
+    }
+
+    // Сохранённый процесс: файл, его метка и число точек
+    public class StringProcessDescriptor
+    {
+        private String m_strFileName;
+        private String m_strLabel;
+        private int m_iPointCount;
+
+        public StringProcessDescriptor(String fileName, String label)
+        {
+            m_strFileName = fileName;
+            m_strLabel = label;
+        }
+
+        public String getFileName()
+        {
+            return m_strFileName;
+        }
+
+        public String getProcLabel()
+        {
+            return m_strLabel;
+        }
+
+        public int getProcPointCount()
+        {
+            return m_iPointCount;
+        }
+
+        public void setProcPointCount(int iCount)
+        {
+            m_iPointCount = iCount;
+        }
+    }
+
+    // Настройки GSM модема
+    public struct GSMSettings
+    {
+        public String strComNum;
+        public String strComSpeed;
+        public String strModemName;
+        public String strTelephoneNum;
+        public String strBalanceCode;
     }
 
     // Структура пакета данных измерительной информации
