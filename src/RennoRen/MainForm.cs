@@ -436,7 +436,7 @@ namespace RennoRen
             {
                 m_multiGraphForm.Dispose();
             }
-            m_multiGraphForm = new MultiGraphForm(DeviceDataHolder.getInstance().getCurDataFileName(), true, true);
+            m_multiGraphForm = new MultiGraphForm(getShownFileName(), true, true);
             m_multiGraphForm.setGrid(m_grid);
             m_multiGraphForm.repaint(0);
             m_multiGraphForm.Show();
@@ -449,10 +449,19 @@ namespace RennoRen
                 return;
             }
             int iGauge = (int)m_nudSensor.Value - 1;
-            GraphForm form = new GraphForm(DeviceDataHolder.getInstance().getCurDataFileName(), iGauge,
+            GraphForm form = new GraphForm(getShownFileName(), iGauge,
                 Convert.ToString(m_grid[0, iGauge + 2].Value), removeGraphForm);
             m_vGraphForms.Add(form);
             form.Show();
+        }
+
+        /// <summary>
+        /// Полный путь файла показанного процесса: так его называет FileStream.Name, которое
+        /// DeviceDataHolder передаёт в updateData
+        /// </summary>
+        private String getShownFileName()
+        {
+            return Path.GetFullPath(DeviceDataHolder.getInstance().getCurDataFileName());
         }
 
         private void removeGraphForm(GraphForm form)

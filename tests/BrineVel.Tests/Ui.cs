@@ -38,8 +38,32 @@ namespace BrineVel.Tests
 
         public static void click(object owner, string strButton)
         {
+            clickControl(field<Control>(owner, strButton));
+        }
+
+        public static void clickControl(Control control)
+        {
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(field<Control>(owner, strButton), new object[] { EventArgs.Empty });
+                .Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Answers the next modal dialog that opens on this thread.
+        /// </summary>
+        public static void answerDialog(Action<Form> answer)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += (sender, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                if (dialog != null)
+                {
+                    timer.Dispose();
+                    answer(dialog);
+                }
+            };
+            timer.Start();
         }
 
         /// <summary>
