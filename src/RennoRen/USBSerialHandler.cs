@@ -61,40 +61,42 @@ namespace RennoRen
 
         public override SerialHandlerStatus readVersion()
         {
-            int iWrittenBytes = formCommandRequest(m_dataBufTx, SerialHandlerStatus.RdVersion);
-            serialTransaction(m_dataBufTx, iWrittenBytes, m_dataBufRx, out m_iBytesRead);
+            serialTransaction(m_dataBufTx, formCommandRequest(m_dataBufTx, SerialHandlerStatus.RdVersion), m_dataBufRx, out m_iBytesRead);
             return SerialHandlerStatus.RdParam;
         }
 
         public override SerialHandlerStatus readParams()
         {
-            int iWrittenBytes = formCommandRequest(m_dataBufTx, SerialHandlerStatus.RdParam);
-            serialTransaction(m_dataBufTx, iWrittenBytes, m_dataBufRx, out m_iBytesRead);
+            serialTransaction(m_dataBufTx, formCommandRequest(m_dataBufTx, SerialHandlerStatus.RdParam), m_dataBufRx, out m_iBytesRead);
             return SerialHandlerStatus.RdProcLength;
         }
 
         public override SerialHandlerStatus readParams(int idx)
         {
-            int iWrittenBytes = formCommandReadTransBuffer(m_dataBufTx, SerialHandlerStatus.RdParam, idx);
-            serialTransaction(m_dataBufTx, iWrittenBytes, m_dataBufRx, out m_iBytesRead);
+            serialTransaction(m_dataBufTx, formCommandReadTransBuffer(m_dataBufTx, SerialHandlerStatus.RdParam, idx), m_dataBufRx, out m_iBytesRead);
             return SerialHandlerStatus.RdParam;
+        }
+
+        /// <summary>
+        /// Посылает запрос из m_dataBufTx и читает ответ заданной длины в начало m_dataBufRx
+        /// </summary>
+        private void request(int iRequestLength, int iReplyLength)
+        {
+            int iBytesWritten;
+            serialWrite(m_dataBufTx, iRequestLength, out iBytesWritten);
+            serialRead(m_dataBufRx, 0, iReplyLength, out m_iBytesRead);
         }
 
         public override SerialHandlerStatus readDataLength(int iProcIdx)
         {
-            int iBytesWritten;
-            serialWrite(m_dataBufTx, formRegistrTransBuffer(m_dataBufTx, SerialHandlerStatus.GetPointNum, iProcIdx), out iBytesWritten);
-            serialRead(m_dataBufRx, 0, 8, out m_iBytesRead);
+            request(formRegistrTransBuffer(m_dataBufTx, SerialHandlerStatus.GetPointNum, iProcIdx), 8);
             return SerialHandlerStatus.RdDataFlash;
         }
 
         public override SerialHandlerStatus readProcHeader(int iProcIdx)
         {
-            int iBytesWritten;
-            serialWrite(m_dataBufTx, formRegistrTransBuffer(m_dataBufTx, SerialHandlerStatus.Send_GetResult, iProcIdx), out iBytesWritten);
-            // размер процесса, затем его первая страница
-            serialRead(m_dataBufRx, 0, 4, out m_iBytesRead);
-            serialRead(m_dataBufRx, 4, PAGE_SIZE, out m_iBytesRead);
+            // размер процесса (4 байта), затем его первая страница
+            request(formRegistrTransBuffer(m_dataBufTx, SerialHandlerStatus.Send_GetResult, iProcIdx), 4 + PAGE_SIZE);
             // следующая страница - за страницей заголовка (PageAddr)
             m_iPageAddr = (int)NumericUtils.arrayToInt(m_dataBufRx, 8) + 1;
             m_iBytesRead = PAGE_SIZE;
@@ -103,7 +105,7 @@ namespace RennoRen
 
         public override SerialHandlerStatus readProcPart(int length)
         {
-            readPage(m_iPageAddr);
+            request(formCommandReadTransBuffer(m_dataBufTx, SerialHandlerStatus.RdDataFlash, m_iPageAddr), PAGE_SIZE);
             m_iPageAddr++;
             m_iBytesRead = Math.Min(length, PAGE_SIZE);
             return SerialHandlerStatus.RdProcPart;
@@ -111,15 +113,8 @@ namespace RennoRen
 
         public override SerialHandlerStatus readPageFlash(int iPageNum)
         {
-            readPage(iPageNum);
+            request(formCommandReadTransBuffer(m_dataBufTx, SerialHandlerStatus.RdDataFlash, iPageNum), PAGE_SIZE);
             return SerialHandlerStatus.RdDataFlash;
-        }
-
-        private void readPage(int iPageNum)
-        {
-            int iBytesWritten;
-            serialWrite(m_dataBufTx, formCommandReadTransBuffer(m_dataBufTx, SerialHandlerStatus.RdDataFlash, iPageNum), out iBytesWritten);
-            serialRead(m_dataBufRx, 0, PAGE_SIZE, out m_iBytesRead);
         }
 
         public override int getReadDataSize()
@@ -129,16 +124,13 @@ namespace RennoRen
 
         public override SerialHandlerStatus readBatteryLevel()
         {
-            int iBytesWritten;
-            serialWrite(m_dataBufTx, formSimpleCommand(m_dataBufTx, SerialHandlerStatus.RdBatteryLevel), out iBytesWritten);
-            serialRead(m_dataBufRx, 0, DeviceDataHolder.MAX_ADAPTER_NUM, out m_iBytesRead);
+            request(formSimpleCommand(m_dataBufTx, SerialHandlerStatus.RdBatteryLevel), DeviceDataHolder.MAX_ADAPTER_NUM);
             return SerialHandlerStatus.Close;
         }
 
         public override SerialHandlerStatus readScreenshot()
         {
-            int iWrittenBytes = formCommandRequest(m_dataBufTx, SerialHandlerStatus.RdScreenshot);
-            serialTransaction(m_dataBufTx, iWrittenBytes, m_dataBufRx, out m_iBytesRead);
+            serialTransaction(m_dataBufTx, formCommandRequest(m_dataBufTx, SerialHandlerStatus.RdScreenshot), m_dataBufRx, out m_iBytesRead);
             return SerialHandlerStatus.Close;
         }
 

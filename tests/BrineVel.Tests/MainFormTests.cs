@@ -78,6 +78,37 @@ namespace BrineVel.Tests
         }
 
         [Fact]
+        public void breakEndsTheDownloadInCloseAndReleasesTheDevice()
+        {
+            using (StandIn standIn = new StandIn(finished()))
+            using (MainForm form = Ui.mainForm())
+            {
+                Ui.click(form, "m_btRead");
+                Ui.click(form, "m_btRead");
+                Ui.pumpUntil(() => Ui.field<Button>(form, "m_btRead").Text == "Считать данные");
+                ToolStripStatusLabel status = Ui.field<ToolStripStatusLabel>(form, "m_tsStatusLabel");
+                Assert.Equal("Прервано пользователем", status.Text);
+                Assert.Equal(Color.Red, status.ForeColor);
+                ListBox list = Ui.field<ListBox>(form, "m_lbProcesses");
+                Assert.Empty(list.Items);
+
+                Ui.download(form);
+                Assert.Single(list.Items);
+            }
+        }
+
+        [Fact]
+        public void aDownloadWithoutADeviceAsksToCheckTheConnection()
+        {
+            Environment.SetEnvironmentVariable("USB_DEVICE_ADDRESS", null);
+            using (MainForm form = Ui.mainForm())
+            {
+                Ui.download(form);
+                Assert.Equal("Проверьте подключение прибора", Ui.field<ToolStripStatusLabel>(form, "m_tsStatusLabel").Text);
+            }
+        }
+
+        [Fact]
         public void aRecordingProcessGetsItsNewPagesAndIsClosedOnTheNextDownload()
         {
             float?[][] rows = manyRows(100);
