@@ -181,28 +181,23 @@ namespace LibUsbDotNet
 
 namespace LibUsbDotNet.Main
 {
+    /// <summary>
+    /// The stand-in has one device, the one at USB_DEVICE_ADDRESS, whatever the ids.
+    /// </summary>
     public class UsbDeviceFinder
     {
         public UsbDeviceFinder(int vendorId, int productId)
         {
-            Vid = vendorId;
-            Pid = productId;
         }
-
-        public int Vid { get; private set; }
-
-        public int Pid { get; private set; }
     }
 
     public enum ReadEndpointID : byte
     {
-        Ep01 = 0x81,
-        Ep02 = 0x82
+        Ep01 = 0x81
     }
 
     public enum WriteEndpointID : byte
     {
-        Ep01 = 0x01,
-        Ep02 = 0x02
+        Ep01 = 0x01
     }
 }

@@ -18,7 +18,7 @@ namespace BrineVel.Tests
         // процесс записывается: первая загрузка даёт 40 точек, вторая - остальные 60
         private static StandIn recording()
         {
-            string strConfig = Path.GetDirectoryName(DeviceDataHolder.getInstance().getDataAppPath().TrimEnd('\\')) + "\\Config\\";
+            string strConfig = Application.StartupPath + @"\Config\";
             if (Directory.Exists(strConfig))
             {
                 Directory.Delete(strConfig, true);

@@ -65,6 +65,7 @@ namespace BrineVel.Tests
             }
             m_process.WaitForExit();
             File.Delete(m_strContentPath);
+            File.Delete(ComPath);
         }
     }
 }
