@@ -604,8 +604,10 @@ namespace BrineVel
 
         private void m_btCloseAndRepaint_Click(object sender, System.EventArgs e)
         {
-            // The form is only hidden, not closed, so its state stays available for the next page.
+            // The form is hidden and the dialog ended with OK; a modal form is not disposed, so its
+            // state stays available for the next page.
             this.Visible = false;
+            this.DialogResult = DialogResult.OK;
             // Names must be copied from the text boxes before saving; saveToXml reads the
             // controls, but the parent reads names from the collection.
             this.m_vCollectionOfProps[this.m_iCurIdx].setTextBoxText(this.m_vTextBoxes);
@@ -623,10 +625,11 @@ namespace BrineVel
 
         private void MultiGraphPropsForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing is cancelled and the form hidden, so one instance lives as long as the
-            // parent and keeps all pages' settings.
+            // The form is always shown modally, so closing only ends the dialog and hides it; a
+            // modal form is not disposed, so one instance lives as long as the parent and keeps
+            // all pages' settings. Closing is cancelled only when it is not shown modally.
             this.Visible = false;
-            e.Cancel = true;
+            e.Cancel = !this.Modal;
         }
 
         /// <summary>

@@ -187,6 +187,11 @@ namespace RennoRen
                             if (dataHolder.getCurrProcDataReaded() == 0)
                             {
                                 dataHolder.checkStopUnfinishedProc(m_openProcHeader);
+                                if (dataHolder.isEqualFilledGridHeader(m_openProcHeader))
+                                {
+                                    // процесс показан в таблице - показываем его новые точки
+                                    Invoke(new voidMethod(() => m_lbProcesses_SelectedIndexChanged(this, EventArgs.Empty)));
+                                }
                                 retStatus = SerialHandlerStatus.RdProcLength;
                                 break;
                             }
@@ -218,6 +223,8 @@ namespace RennoRen
                             break;
 
                         case SerialHandlerStatus.Close:
+                            // файл прерванного процесса остаётся открытым - закрываем
+                            dataHolder.finalizedCurrFile();
                             retStatus = serialHandler.close();
                             worker.CancelAsync();
                             break;

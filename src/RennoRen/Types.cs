@@ -193,7 +193,7 @@ namespace RennoRen
     }
 
     /// <summary>
-    /// Состояние обработчика и одновременно код команды регистратору (shared/PROTOCOL.md)
+    /// Состояние обработчика и одновременно код команды регистратору (протокол описан в stubs/logger/logger.py)
     /// </summary>
     public enum SerialHandlerStatus
     {

@@ -1,7 +1,7 @@
 // Stand-in for the LibUsbDotNet library (not served by any registry). The "device" is the logger
 // stand-in (stubs/logger), reached over TCP at the address in the environment variable
 // USB_DEVICE_ADDRESS (host:port). Host to device, each transfer goes as its 4-byte little-endian
-// length, then its bytes; device to host, the bytes come as they are (shared/PROTOCOL.md).
+// length, then its bytes; device to host, the bytes come as they are (stubs/logger/logger.py).
 using System;
 using System.Net.Sockets;
 using LibUsbDotNet.Main;

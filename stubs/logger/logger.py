@@ -1,8 +1,8 @@
 #!/usr/bin/env python3
 """Stand-in for the data logger and its GSM modem (not the real device): serves a content file on
-both links at once, following shared/PROTOCOL.md.
+both links at once.
 
-In short:
+The protocol:
 - Commands: RdVersion 0x10, RdParam 0x11, GetPointNum 0x14, Send_GetResult 0x15, RdDataFlash 0x16,
   RdBatteryLevel 0x17, RdScreenshot 0x18, SendKey 0x19. A request is the code, its complement and
   the arguments (little-endian); over GSM it ends in 2 CRC bytes, and every reply too, its CRC

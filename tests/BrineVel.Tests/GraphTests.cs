@@ -121,6 +121,11 @@ namespace BrineVel.Tests
                 Assert.Equal(3, pane.CurveList.Count);
                 Assert.Equal(2, pane.YAxisList.Count);
 
+                // Свойства - модальный диалог: Закрыть и перестроить завершает его, окна снова доступны
+                Ui.answerDialog(dialog => Ui.click(dialog, "m_btCloseAndRepaint"));
+                Ui.click(graphs, "m_btProps");
+                Assert.True(graphs.Enabled);
+
                 MultiGraphPropsForm loaded = new MultiGraphPropsForm(graphs);
                 loaded.fillData(Ui.field<Grid>(form, "m_grid"));
                 loaded.repaint("", 0, true);

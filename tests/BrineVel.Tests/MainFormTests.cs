@@ -98,6 +98,29 @@ namespace BrineVel.Tests
         }
 
         [Fact]
+        public void breakInTheMiddleOfAProcessClosesItsFile()
+        {
+            using (StandIn standIn = new StandIn(finished()))
+            using (MainForm form = Ui.mainForm())
+            {
+                // Прервать, пока рабочий поток ждёт показа "Чтение данных процесса...": он ещё
+                // откроет файл процесса и прочтёт первую часть, затем перейдёт к закрытию
+                ToolStripStatusLabel status = Ui.field<ToolStripStatusLabel>(form, "m_tsStatusLabel");
+                status.TextChanged += (sender, e) =>
+                {
+                    if (status.Text == "Чтение данных процесса...")
+                    {
+                        Ui.click(form, "m_btRead");
+                    }
+                };
+                Ui.download(form);
+
+                Assert.Equal("Прервано пользователем", status.Text);
+                Assert.Single(Ui.field<ListBox>(form, "m_lbProcesses").Items);
+            }
+        }
+
+        [Fact]
         public void aDownloadWithoutADeviceAsksToCheckTheConnection()
         {
             Environment.SetEnvironmentVariable("USB_DEVICE_ADDRESS", null);
@@ -118,8 +141,13 @@ namespace BrineVel.Tests
                 Ui.download(form);
                 Ui.assertProcessFile("150602_100000.trm41", 1, rows.Take(40).ToArray(), false);
                 byte[] before = File.ReadAllBytes(DeviceDataHolder.getInstance().getDataAppPath() + "150602_100000.trm41");
+                Ui.field<ListBox>(form, "m_lbProcesses").SelectedIndex = 0;
+                Grid grid = Ui.field<Grid>(form, "m_grid");
+                Assert.Equal("13:15", grid[2 + 39, 1].Value);
 
                 Ui.download(form);
+                // таблица показанного процесса дополнена без нового выбора
+                Assert.Equal("18:15", grid[2 + 99, 1].Value);
                 Ui.assertProcessFile("150602_100000.trm41", 1, rows, true);
                 byte[] after = File.ReadAllBytes(DeviceDataHolder.getInstance().getDataAppPath() + "150602_100000.trm41");
                 Assert.Equal(before.Skip(256).ToArray(), after.Skip(256).Take(before.Length - 256).ToArray());
