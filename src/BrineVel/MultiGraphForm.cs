@@ -139,7 +139,8 @@ namespace BrineVel
             myPane.YAxisList.Clear();
             myPane.YAxisList.Add(y1Axis);
 
-            ICellVirtual[] cellsArr = m_grid.GetCellsAtColumn(2);
+            // The date column is there even when the process has no sensors.
+            ICellVirtual[] cellsArr = m_grid.GetCellsAtColumn(0);
             // The first two cells of the column are not data rows. A column of 52 cells gives 50
             // points, X = 0..49, taken from arrData rows 0..49.
             m_iCurPointNum = cellsArr.Length - 2;
@@ -368,9 +369,10 @@ namespace BrineVel
         private void MyContextMenuBuilder(ZedGraphControl control, ContextMenuStrip menuStrip, Point mousePt, ZedGraphControl.ContextMenuObjectState objState)
         {
             // This relies on the fourth item of the built-in ZedGraph menu being its print entry.
-            // The handler runs in addition to whatever that entry already does.
-            menuStrip.Items[3].Click -= graphPrint_Click;
-            menuStrip.Items[3].Click += graphPrint_Click;
+            // It is replaced by one that runs printGraph alone, so a single print dialog opens.
+            ToolStripItem printItem = new ToolStripMenuItem(menuStrip.Items[3].Text, null, graphPrint_Click);
+            menuStrip.Items.RemoveAt(3);
+            menuStrip.Items.Insert(3, printItem);
 
             ToolStripItem myItem = new ToolStripSeparator();
             menuStrip.Items.Add(myItem);

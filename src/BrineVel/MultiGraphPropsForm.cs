@@ -289,7 +289,7 @@ namespace BrineVel
             CollectionOfProps collOfProp;
 
             // One colour per grid column minus two; the generator spreads its palette over that
-            // count, so a grid with two or fewer columns makes reset divide by zero.
+            // count.
             iColorCount = grid.ColumnsCount - 2;
             RennoRen.DeviceDataHolder holder = RennoRen.DeviceDataHolder.getInstance();
             System.Resources.ResourceManager manager = holder.getResourceMAnager();
@@ -340,6 +340,10 @@ namespace BrineVel
                                 (filledGridHeader.AdGaugeDis[iCurChnNum] & (1 << iAdp)) > 0;
                     }
                     while (bSkip);
+                    if (bExitFlag)
+                    {
+                        break;
+                    }
                     
                     // Only the low seven bits of the adapter number are shown, so 0x85 is
                     // displayed as 05.
@@ -517,9 +521,9 @@ namespace BrineVel
             // the collection, so getGraphName returns what the user sees.
             this.m_vCollectionOfProps[iIdx].setTextBoxText(this.m_vTextBoxes);
 
-            // Uses the last row's check box to size the form. With an empty page checkBox stays
-            // null and this line throws.
-            int yDelta = checkBox.Location.Y + checkBox.Size.Height + this.m_botPanel.Size.Height + 40;
+            // Uses the last row's check box to size the form; a page with no rows is sized to the
+            // header row.
+            int yDelta = (checkBox != null ? checkBox.Location.Y + checkBox.Size.Height : Y_OFFSET) + this.m_botPanel.Size.Height + 40;
             this.Size = new Size(this.Size.Width, yDelta);
 
             this.Text = strTittle;
@@ -560,6 +564,7 @@ namespace BrineVel
                 this.m_vCollectionOfProps[this.m_iCurIdx].setTextBoxText(this.m_vTextBoxes);
                 this.repaint(this.Text, this.m_iCurIdx, false);
             }
+            this.m_dotForms.Dispose();
         }
 
         private void radioButton1_Click(object sender, System.EventArgs e)
@@ -776,6 +781,8 @@ namespace BrineVel
                             if (Int32.TryParse(strDotType, out iDotSize))
                             {
                                 vGraphProps[iIdx].setSymbolType(iPropIdx, (SymbolType)iDotSize);
+                                // The preview shows the loaded shape, and saveToXml reads it back.
+                                ((LineItem)this.m_vZedGraphs[iPropIdx].GraphPane.CurveList[0]).Symbol.Type = (SymbolType)iDotSize;
                             }
                         }
                         if (strDotSize != null)
@@ -1142,15 +1149,15 @@ namespace BrineVel
             public static void reset(int iMaxColor)
             {
                 m_iMaxColor = iMaxColor;
-                // This value is replaced two lines down; only the division here matters, and it
-                // throws when iMaxColor is zero.
-                m_iDeltaColor = COLOR_MAX / iMaxColor;
+                // This value is replaced two lines down. With no colours to give (no sensors) the
+                // count is taken as one, so nothing divides by zero.
+                m_iDeltaColor = COLOR_MAX / Math.Max(iMaxColor, 1);
                 
                 m_enumValue = KnownColor.AliceBlue;
                 // Spreads iMaxColor colours evenly over the range from AliceBlue to YellowGreen.
                 // With more calls than iMaxColor, or more sensors than colours, the enum value
                 // goes past that range.
-                m_iDeltaColor = ((int)KnownColor.YellowGreen - (int)m_enumValue) / iMaxColor;
+                m_iDeltaColor = ((int)KnownColor.YellowGreen - (int)m_enumValue) / Math.Max(iMaxColor, 1);
             }
 
             /// <summary>

@@ -1343,6 +1343,7 @@ namespace RennoRen
                             String iHex = m_resourceManager.GetString("grid_adapter") + tmpAd.ToString("X2") + ", "
                                         + m_resourceManager.GetString("grid_chan") + tmpChanCounter.ToString();
                             //пробуем дополнить псевдонимом
+                            tmpPartStr = null;
                             try
                             {
                                 //подсчет сколько упаковочек - размер массива,
@@ -1945,6 +1946,8 @@ namespace RennoRen
                         DebugLogger.log(e1.StackTrace);
                         Logger.log.Error(e1.Message, e1);
                         Logger.log.Error(e1.StackTrace);
+                        // данные не сохранены - загрузка прерывается с ошибкой
+                        throw;
                     }
                     m_iCurrentDataSize += length;
                     m_iCurrProcLength -= length;
@@ -1968,6 +1971,7 @@ namespace RennoRen
                     {
                         DebugLogger.log(e1.StackTrace);
                         Logger.log.Error(e1.StackTrace);
+                        throw;
                     }
                     m_iCurrentDataSize += length;
                     m_iCurrProcLength -= length;
@@ -1994,6 +1998,7 @@ namespace RennoRen
                             DebugLogger.log(e1.StackTrace);
                             Logger.log.Error(e1.Message, e1);
                             Logger.log.Error(e1.StackTrace);
+                            throw;
                         }
                         m_iCurrentDataSize += length;
                         m_iCurrProcLength -= length;

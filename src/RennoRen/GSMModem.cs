@@ -164,7 +164,7 @@ namespace RennoRen
                     break;
 
                 case TELEOFIS_MODEM_NAME:
-                    if ((strRet.Length >= 10) && (strRet.Substring(2, 10) == "GL868-DUAL"))
+                    if ((strRet.Length >= 12) && (strRet.Substring(2, 10) == "GL868-DUAL"))
                     {
                         bRet = true;
                     }

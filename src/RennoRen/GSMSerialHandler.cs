@@ -128,6 +128,13 @@ namespace RennoRen {
                             throw new SerialDriverException("CRC Error");
                         }
                     }
+                    else
+                    {
+                        if (m_isBreakEventHandler())
+                        {
+                            throw new SerialDriverException("Прерванно пользователем!");
+                        }
+                    }
                 } catch (Exception ex) {
                     Logger.log.Error(ex.Message, ex);
                     Logger.log.Error(ex.StackTrace);
@@ -341,14 +348,15 @@ namespace RennoRen {
 					DebugLogger.log("Приняли посылку в " + m_iBytesRead + " байт");
 					Logger.log.Debug("Приняли посылку в " + m_iBytesRead + " байт");
 					int size = (int)NumericUtils.arrayToInt(m_dataBufRx, 0);
-					// Replies announcing fewer than 512 bytes are skipped and the command is
-					// resent as a new attempt, because the code below always reads exactly 512
-					// data bytes plus the 2-byte CRC.
+					// Replies announcing fewer than 512 bytes fail this attempt and the command is
+					// resent; the page and CRC that follow are read off first, so the next attempt
+					// starts at a fresh reply.
 					if (size < 512)
 					{
 						DebugLogger.log("размер данных меньше 512 байт, а именно: " + size);
                         Logger.log.Debug("размер данных меньше 512 байт, а именно: " + size);
-						continue;
+						serialRead(m_dataBufRx, 4, 512 + 2, out m_iBytesRead);
+						throw new SerialDriverException("размер данных меньше 512 байт, а именно: " + size);
 					}
 					else
                     {

@@ -451,7 +451,8 @@ namespace RennoRen
 
         private void m_btSensorGraph_Click(object sender, EventArgs e)
         {
-            if (m_lbProcesses.SelectedIndex < 0)
+            // у процесса без датчиков графика датчика нет
+            if (m_lbProcesses.SelectedIndex < 0 || DeviceDataHolder.getInstance().getFilledGridSensNum() == 0)
             {
                 return;
             }

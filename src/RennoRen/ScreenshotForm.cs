@@ -457,7 +457,7 @@ namespace RennoRen
                 case "L": m_btName = !m_bAlt ? 'L' : '4'; break;
                 case "F": m_btName = !m_bAlt ? 'F' : '5'; break;
                 case "R": m_btName = !m_bAlt ? 'R' : '6'; break;
-                case "B": m_btName = !m_bAlt ? 'B' : '1'; break;
+                case "B": m_btName = !m_bAlt ? 'B' : '0'; break;
                 case "C": m_btName = !m_bAlt ? 'C' : '7'; break;
                 case "D": m_btName = !m_bAlt ? 'D' : '8'; break;
                 case "CD": m_btName = !m_bAlt ? ':' : ':'; break;

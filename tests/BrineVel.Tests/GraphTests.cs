@@ -63,6 +63,41 @@ namespace BrineVel.Tests
                     Assert.Equal(expected(i, 100), ys(pane.CurveList[i]));
                 }
                 Assert.Equal(100, pane.XAxis.Scale.TextLabels.Length);
+
+                // Печать из контекстного меню открывает один диалог печати
+                ContextMenuStrip menu = Ui.field<ZedGraphControl>(graphs, "m_zedGraph").ContextMenuStrip;
+                menu.Show(graphs, Point.Empty);
+                int iDialogs = 0;
+                using (Timer timer = new Timer())
+                {
+                    timer.Interval = 100;
+                    timer.Tick += (sender, e) =>
+                    {
+                        Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                        if (dialog != null)
+                        {
+                            iDialogs++;
+                            dialog.DialogResult = DialogResult.Cancel;
+                        }
+                    };
+                    timer.Start();
+                    menu.Items[3].PerformClick();
+                }
+                Assert.Equal(1, iDialogs);
+            }
+        }
+
+        [Fact]
+        public void aProcessWithNoSensorsOpensEmptyGraphs()
+        {
+            string strAdapter = "{\"number\": 1, \"gauges\": [127, 127, 127, 127, 127, 127, 127, 127], \"disabled\": 0}";
+            using (StandIn standIn = new StandIn(StandIn.process("2015-06-02 10:00:00", strAdapter, "[], []")))
+            using (MainForm form = shownProcess())
+            {
+                Ui.click(form, "m_btGraphs");
+                Ui.click(form, "m_btSensorGraph");
+                Assert.Empty(Ui.field<ZedGraphControl>(Ui.field<MultiGraphForm>(form, "m_multiGraphForm"), "m_zedGraph").GraphPane.CurveList);
+                Assert.Empty(Ui.field<List<GraphForm>>(form, "m_vGraphForms"));
             }
         }
 
@@ -137,6 +172,13 @@ namespace BrineVel.Tests
                 Assert.Equal(SymbolType.Diamond, loaded.getSymbolType(0, 3));
                 Assert.Equal(5, loaded.getDotSize(0, 2));
                 Assert.Equal("Заголовок", Ui.field<TextBox>(loaded, "m_tbTitle").Text);
+
+                // сохранённая форма точек переживает повторное сохранение
+                Ui.click(loaded, "m_btCloseAndRepaint");
+                loaded = new MultiGraphPropsForm(graphs);
+                loaded.fillData(Ui.field<Grid>(form, "m_grid"));
+                loaded.repaint("", 0, true);
+                Assert.Equal(SymbolType.Diamond, loaded.getSymbolType(0, 3));
             }
         }
     }

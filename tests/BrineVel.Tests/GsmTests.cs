@@ -108,6 +108,41 @@ namespace BrineVel.Tests
         }
 
         [Fact]
+        public void aShortHeaderReplyAndABreakEndInTheirOwnErrors()
+        {
+            using (StandIn standIn = new StandIn(StandIn.process("2015-06-02 10:00:00", Ui.ADAPTERS, "[1, 2, 3, 4]")))
+            {
+                GSMModem modem = connect(standIn);
+                GSMSerialHandler handler = GSMSerialHandler.getInstance();
+                handler.initialize(modem);
+                bool bBreak = false;
+                handler.setBreakEventHandler(() => bBreak);
+                int iAttempts = GSMSerialHandler.MAX_ATTEMPT;
+                GSMSerialHandler.MAX_ATTEMPT = 2;
+                try
+                {
+                    Assert.Equal(SerialHandlerStatus.RdVersion, handler.open());
+                    // на странице 0 процесса нет: размер 0, затем страница - прочитанная, она не
+                    // сбивает следующий ответ
+                    SerialDriverException ex = Assert.Throws<SerialDriverException>(() => handler.readProcHeader(0));
+                    Assert.Equal("размер данных меньше 512 байт, а именно: 0", ex.Message);
+                    Assert.Equal(SerialHandlerStatus.RdProcPart, handler.readProcHeader(1));
+                    Assert.Equal(1u, NumericUtils.arrayToInt(handler.getReadedDataBuffer(), 4));
+
+                    bBreak = true;
+                    ex = Assert.Throws<SerialDriverException>(() => handler.readParams(1));
+                    Assert.Equal("Прерванно пользователем!", ex.Message);
+                }
+                finally
+                {
+                    GSMSerialHandler.MAX_ATTEMPT = iAttempts;
+                    handler.close();
+                    modem.connectGSMOff();
+                }
+            }
+        }
+
+        [Fact]
         public void checkCRCRunsOverTheRequestThenTheReply()
         {
             byte[] request = { 0x17, 0xE8, 0, 0 };

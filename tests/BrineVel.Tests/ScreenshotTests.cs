@@ -55,6 +55,7 @@ namespace BrineVel.Tests
 
                 Ui.click(panel, "btAlt");
                 press(panel, "btM", '1');
+                press(panel, "btBacklight", '0');
                 Assert.Equal("Картинка считана", Ui.field<ToolStripStatusLabel>(form, "m_tsStatusLabel").Text);
 
                 // Цвет чернил перерисовывает последнюю картинку выбранным цветом
