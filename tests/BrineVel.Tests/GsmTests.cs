@@ -122,8 +122,8 @@ namespace BrineVel.Tests
                 try
                 {
                     Assert.Equal(SerialHandlerStatus.RdVersion, handler.open());
-                    // на странице 0 процесса нет: размер 0, затем страница - прочитанная, она не
-                    // сбивает следующий ответ
+                    // на странице 0 процесса нет: ответ с размером 0 читается целиком вместе со
+                    // страницей и не сбивает следующий
                     SerialDriverException ex = Assert.Throws<SerialDriverException>(() => handler.readProcHeader(0));
                     Assert.Equal("размер данных меньше 512 байт, а именно: 0", ex.Message);
                     Assert.Equal(SerialHandlerStatus.RdProcPart, handler.readProcHeader(1));
